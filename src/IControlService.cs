@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.ServiceModel;
+
+namespace AndroidRemoteLauncher
+{
+    [ServiceContract()]
+    public interface IControlService 
+    {
+        [OperationContract]
+        List<string> addBookmark(string arg1, string arg2);
+
+        [OperationContract]
+        List<string> delBookmark(string arg1);
+
+        // resultat : liste des commandes type "echo|$(custom1|reboot)|$(video|file|screen"
+        [OperationContract]
+        List<string> GetCmdList();
+ 
+        // resultat : liste des screens type "outputA"
+        [OperationContract]
+        List<string> GetDevicesVideoStringList();
+
+        // resultat : liste des modes du screen choisit type "1.24x800@60hz"
+        [OperationContract]
+        List<string> GetDeviceModesStringList();
+
+        [OperationContract]
+        List<string> openFileOrGetFilesInDirectory(string arg1, string arg2);
+
+        [OperationContract]
+        List<string> notifyEndOfExecution(string _msgToDisplay);
+
+        [OperationContract]
+        List<string> setPrimary(string arg1, string arg2);
+
+        [OperationContract]
+        List<string> setCmd(int arg1);
+
+        [OperationContract]
+        List<string> setScreen(string arg1);
+
+        [OperationContract]
+        List<string> setMode(string arg1);
+    }
+
+}
