@@ -71,6 +71,7 @@ namespace AndroidRemoteLauncher
         private void OnExit(object sender, EventArgs e)
         {
             //  quit 
+            trayIcon.Visible = false;
             System.Windows.Forms.Application.Exit();
         }
 

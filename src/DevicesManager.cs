@@ -53,11 +53,11 @@ namespace AndroidRemoteLauncher
 
             // allocation de l'espace memoire pour les n modes de rendu
             IntPtr pDmi = (Marshal.AllocHGlobal((int) (dmiStructSize * modeInfoElements)));
-            int dmiAddr = pDmi.ToInt32();
+            long dmiAddr = pDmi.ToInt64();
 
             // allocation de l'espace memoire pour les n chemins de rendu
             IntPtr pDpi = (Marshal.AllocHGlobal((int) (dpiStructSize * pathInfoElements)));
-            int dpiAddr = pDpi.ToInt32();
+            long dpiAddr = pDpi.ToInt64();
 
             // execution de la query donnant les infos d'affichage (reco dpi & dmi)
             WinApi.User_32.QueryDisplayConfig(
@@ -73,7 +73,7 @@ namespace AndroidRemoteLauncher
             for (int i = 0; i < pathInfoElements; i++)
             {
 
-                dpi = (WinApi.DISPLAYCONFIG_PATH_INFO) Marshal.PtrToStructure(new IntPtr((int) (dpiAddr + (dpiStructSize * i))), typeof(WinApi.DISPLAYCONFIG_PATH_INFO));
+                dpi = (WinApi.DISPLAYCONFIG_PATH_INFO) Marshal.PtrToStructure(new IntPtr((long) (dpiAddr + (dpiStructSize * i))), typeof(WinApi.DISPLAYCONFIG_PATH_INFO));
 
                 sourceName = DisplayConfigGetSourceDeviceName(dpi.sourceInfo.id, dpi.sourceInfo.adapterId);
                 // on commence  a avoir une surface d'affichage identifiee a 100%
@@ -276,9 +276,9 @@ namespace AndroidRemoteLauncher
             uint pathArraySize = 1;
 
             IntPtr pDmi = (Marshal.AllocHGlobal((int) (dmiStructSize * modeArraySize)));
-            int dmiAddr = pDmi.ToInt32();
+            long dmiAddr = pDmi.ToInt64();
             IntPtr pDpi = (Marshal.AllocHGlobal((int) (dpiStructSize * pathArraySize)));
-            int dpiAddr = pDpi.ToInt32();
+            long dpiAddr = pDpi.ToInt64();
 
             DeviceVideo deviceToPrimary = (DeviceVideo)getDeviceByName(_deviceName);
             // je update le dpi

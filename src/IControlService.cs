@@ -3,6 +3,13 @@ using System.ServiceModel;
 
 namespace AndroidRemoteLauncher
 {
+    //服务端
+
+    // 定义服务协定
+    /// <summary>
+    /// Only members marked OperationContract are callable by clients; every operation answers
+    /// with a string list.
+    /// </summary>
     [ServiceContract()]
     public interface IControlService 
     {
@@ -33,6 +40,9 @@ namespace AndroidRemoteLauncher
         [OperationContract]
         List<string> setPrimary(string arg1, string arg2);
 
+        /// <summary>
+        /// The command is chosen by an integer, unlike the string arguments elsewhere.
+        /// </summary>
         [OperationContract]
         List<string> setCmd(int arg1);
 
