@@ -9,12 +9,11 @@ namespace AndroidRemoteLauncher
     }
 
     // un peripherique et ses modes, du plus petit au plus grand
-    public class Device
+    public abstract class Device
     {
         public string Name;
         public deviceType deviceType;
         public List<DeviceMode> deviceModesList = new List<DeviceMode>();
-        protected ListFilter listFilter;
 
         // retrouve le DEVMODE d'un mode a partir de son texte ("1024x800@60hz")
         public WinApi.DEVMODE getDevModeByStringDesc(string _desc)
@@ -34,10 +33,8 @@ namespace AndroidRemoteLauncher
             return deviceModesList.ConvertAll(deviceMode => deviceMode.ToString());
         }
 
-        public virtual void setListFilter(ListFilter _listFilter)
-        {
-            listFilter = _listFilter;
-        }
+        // relit les modes que le filtre garde
+        public abstract void setListFilter(ListFilter _listFilter);
     }
 
     // un mode d'un peripherique

@@ -25,7 +25,6 @@ namespace AndroidRemoteLauncher
 
         public override void setListFilter(ListFilter _listFilter)
         {
-            base.setListFilter(_listFilter);
             deviceModesList.Clear();
             WinApi.DEVMODE devMode;
             for (int i = 0; WinApi.User_32.EnumDisplaySettings(Name, i, out devMode); i++)

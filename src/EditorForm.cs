@@ -33,7 +33,6 @@ namespace AndroidRemoteLauncher
                 editedTable.AcceptChanges();
                 _table.Clear();
                 _table.Merge(editedTable);
-                _table.AcceptChanges();
                 _table.DataSet.WriteXml(_fileName);
             });
             Text = _title;
