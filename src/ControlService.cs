@@ -72,6 +72,7 @@ namespace AndroidRemoteLauncher
         {
             //  quit 
             trayIcon.Visible = false;
+            trayIcon.Dispose();
             System.Windows.Forms.Application.Exit();
         }
 

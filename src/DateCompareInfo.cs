@@ -15,7 +15,7 @@ namespace AndroidRemoteLauncher
     {
         public int Compare(DirectoryInfo x, DirectoryInfo y)
         {
-            return DateTime.Compare(y.LastWriteTime, x.LastWriteTime);
+            return DateTime.Compare(x.LastWriteTime, y.LastWriteTime);
         }
     }
 

@@ -59,53 +59,62 @@ namespace AndroidRemoteLauncher
             IntPtr pDpi = (Marshal.AllocHGlobal((int) (dpiStructSize * pathInfoElements)));
             long dpiAddr = pDpi.ToInt64();
 
-            // execution de la query donnant les infos d'affichage (reco dpi & dmi)
-            WinApi.User_32.QueryDisplayConfig(
-                    (uint) WinApi.DisplayConfigFlags.QDC_ONLY_ACTIVE_PATHS, 
-                    out pathInfoElements, 
-                    pDpi, 
-                    out modeInfoElements, 
-                    pDmi, 
-                    IntPtr.Zero);
-
-            WinApi.DISPLAYCONFIG_PATH_INFO dpi;
-            string sourceName;
-            for (int i = 0; i < pathInfoElements; i++)
+            try
             {
-
-                dpi = (WinApi.DISPLAYCONFIG_PATH_INFO) Marshal.PtrToStructure(new IntPtr((long) (dpiAddr + (dpiStructSize * i))), typeof(WinApi.DISPLAYCONFIG_PATH_INFO));
-
-                sourceName = DisplayConfigGetSourceDeviceName(dpi.sourceInfo.id, dpi.sourceInfo.adapterId);
-                // on commence  a avoir une surface d'affichage identifiee a 100%
-                if (dpi.targetInfo.targetAvailable == 1)
+                // execution de la query donnant les infos d'affichage (reco dpi & dmi)
+                if (WinApi.User_32.QueryDisplayConfig(
+                        (uint) WinApi.DisplayConfigFlags.QDC_ONLY_ACTIVE_PATHS, 
+                        out pathInfoElements, 
+                        pDpi, 
+                        out modeInfoElements, 
+                        pDmi, 
+                        IntPtr.Zero) != 0)
                 {
-                    WinApi.DISPLAYCONFIG_TARGET_DEVICE_NAME name = DisplayConfigGetDeviceInfo(dpi.targetInfo.id, dpi.targetInfo.adapterId);
+                    // echec de la query : aucun chemin de rendu n'est lu
+                    pathInfoElements = 0;
+                }
 
-                    DeviceVideo newDevice = (DeviceVideo)getDeviceByName(sourceName as string);
-                    if (newDevice == null)
+                WinApi.DISPLAYCONFIG_PATH_INFO dpi;
+                string sourceName;
+                for (int i = 0; i < pathInfoElements; i++)
+                {
+
+                    dpi = (WinApi.DISPLAYCONFIG_PATH_INFO) Marshal.PtrToStructure(new IntPtr((long) (dpiAddr + (dpiStructSize * i))), typeof(WinApi.DISPLAYCONFIG_PATH_INFO));
+
+                    sourceName = DisplayConfigGetSourceDeviceName(dpi.sourceInfo.id, dpi.sourceInfo.adapterId);
+                    // on commence  a avoir une surface d'affichage identifiee a 100%
+                    if (dpi.targetInfo.targetAvailable == 1)
                     {
-                        newDevice = new DeviceVideo(listFilter, sourceName as string);
-                        newDevice.dpi = dpi;
-                        if (name.monitorFriendlyDeviceName == "")
+                        WinApi.DISPLAYCONFIG_TARGET_DEVICE_NAME name = DisplayConfigGetDeviceInfo(dpi.targetInfo.id, dpi.targetInfo.adapterId);
+
+                        DeviceVideo newDevice = (DeviceVideo)getDeviceByName(sourceName as string);
+                        if (newDevice == null)
                         {
-                             newDevice.screen.Name = Resources.UnknowScreen + " " + dpi.sourceInfo.id;
-                        }
-                        else
-                        {
-                            newDevice.screen.Name = name.monitorFriendlyDeviceName;
-                        }
-                        newDevice.screen.DevicePreferedMode = DisplayConfigGetPreferedTargetMode(dpi.targetInfo.id, dpi.targetInfo.adapterId);
-                        newDevice.addPreferedMode(newDevice.screen.DevicePreferedMode);
-                        if (!deviceOrScreenExist(newDevice.Name, newDevice.screen.Name))
-                        {
-                            devicesList.Add(newDevice);
+                            newDevice = new DeviceVideo(listFilter, sourceName as string);
+                            newDevice.dpi = dpi;
+                            if (name.monitorFriendlyDeviceName == "")
+                            {
+                                 newDevice.screen.Name = Resources.UnknowScreen + " " + dpi.sourceInfo.id;
+                            }
+                            else
+                            {
+                                newDevice.screen.Name = name.monitorFriendlyDeviceName;
+                            }
+                            newDevice.screen.DevicePreferedMode = DisplayConfigGetPreferedTargetMode(dpi.targetInfo.id, dpi.targetInfo.adapterId);
+                            newDevice.addPreferedMode(newDevice.screen.DevicePreferedMode);
+                            if (!deviceOrScreenExist(newDevice.Name, newDevice.screen.Name))
+                            {
+                                devicesList.Add(newDevice);
+                            }
                         }
                     }
                 }
             }
-            Marshal.FreeHGlobal(pDmi);
-            Marshal.FreeHGlobal(pDpi);
-            
+            finally
+            {
+                Marshal.FreeHGlobal(pDmi);
+                Marshal.FreeHGlobal(pDpi);
+            }
         }
 
         public WinApi.DISPLAYCONFIG_TARGET_DEVICE_NAME DisplayConfigGetDeviceInfo(UInt32 _targetId, WinApi.LUID _luid)
@@ -332,6 +341,11 @@ namespace AndroidRemoteLauncher
             try
             {
                 int error=0;
+                // aucun device ni ecran de ce nom : on ne desactive rien
+                if (!deviceOrScreenExist(_deviceStr, _deviceStr))
+                {
+                    return false;
+                }
                 // set sur _deviceStr
                 for (int i = 0; i < devicesList.Count; i++)
                 {

@@ -57,7 +57,7 @@ namespace AndroidRemoteLauncher.Tests
         {
             string folder = makeFolder();
             Assert.Equal(new[] { "da", "db", "fa.txt", "fb.txt" }, Server.Service.openFileOrGetFilesInDirectory(folder, "name").GetRange(3, 4));
-            Assert.Equal(new[] { "da", "db", "fa.txt", "fb.txt" }, Server.Service.openFileOrGetFilesInDirectory(folder, "date").GetRange(3, 4));
+            Assert.Equal(new[] { "db", "da", "fa.txt", "fb.txt" }, Server.Service.openFileOrGetFilesInDirectory(folder, "date").GetRange(3, 4));
             Assert.Equal(new[] { Resources.ErrSelectedFileDirOrBookmark, "+Finished+" },
                          Server.Service.openFileOrGetFilesInDirectory(Path.Combine(folder, "missing"), "name"));
         }
