@@ -71,7 +71,6 @@ namespace AndroidRemoteLauncher
         private void OnExit(object sender, EventArgs e)
         {
             //  quit 
-            trayIcon.Visible = false;
             trayIcon.Dispose();
             System.Windows.Forms.Application.Exit();
         }
