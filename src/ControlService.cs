@@ -105,7 +105,7 @@ namespace AndroidRemoteLauncher
         private void OnNewModeSelected(object sender, System.EventArgs e)
         {
             MenuItem selectedMode = (MenuItem)sender;
-            devicesManager.setPrimaryW7(((System.Windows.Forms.MenuItem)selectedMode.Parent).Text, selectedMode.Text);
+            devicesManager.setPrimaryW7(((MenuItem)selectedMode.Parent).Text, selectedMode.Text);
         }
 
         private void btnLoadAll_Click(object sender, EventArgs e)
@@ -176,7 +176,7 @@ namespace AndroidRemoteLauncher
             }
             else
             {
-                byte maxAvailableFreq = (byte)(Math.Floor((double)(selectedDeviceVideo.screen.DevicePreferedMode.targetMode.targetVideoSignalInfo.vSyncFreq.Numerator / selectedDeviceVideo.screen.DevicePreferedMode.targetMode.targetVideoSignalInfo.vSyncFreq.Denominator)));
+                byte maxAvailableFreq = (byte)(selectedDeviceVideo.screen.DevicePreferedMode.targetMode.targetVideoSignalInfo.vSyncFreq.Numerator / selectedDeviceVideo.screen.DevicePreferedMode.targetMode.targetVideoSignalInfo.vSyncFreq.Denominator);
                 selectedDeviceModeVideo = selectedDeviceVideo.getDevMode(
                                     selectedDeviceVideo.screen.DevicePreferedMode.width,
                                     selectedDeviceVideo.screen.DevicePreferedMode.height,
@@ -394,7 +394,7 @@ namespace AndroidRemoteLauncher
         public List<string> setPrimary(string arg1, string arg2)
         {
             devicesManager.setPrimaryW7(arg1, arg2);
-            return new System.Collections.Generic.List<string>();
+            return new List<string>();
         }
 
          public List<string> notifyEndOfExecution(string _msgToDisplay)

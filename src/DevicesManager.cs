@@ -53,7 +53,6 @@ namespace AndroidRemoteLauncher
 
             // allocation de l'espace memoire pour les n modes de rendu
             IntPtr pDmi = (Marshal.AllocHGlobal((int) (dmiStructSize * modeInfoElements)));
-            long dmiAddr = pDmi.ToInt64();
 
             // allocation de l'espace memoire pour les n chemins de rendu
             IntPtr pDpi = (Marshal.AllocHGlobal((int) (dpiStructSize * pathInfoElements)));
@@ -79,7 +78,7 @@ namespace AndroidRemoteLauncher
                 for (int i = 0; i < pathInfoElements; i++)
                 {
 
-                    dpi = (WinApi.DISPLAYCONFIG_PATH_INFO) Marshal.PtrToStructure(new IntPtr((long) (dpiAddr + (dpiStructSize * i))), typeof(WinApi.DISPLAYCONFIG_PATH_INFO));
+                    dpi = (WinApi.DISPLAYCONFIG_PATH_INFO) Marshal.PtrToStructure(new IntPtr(dpiAddr + (dpiStructSize * i)), typeof(WinApi.DISPLAYCONFIG_PATH_INFO));
 
                     sourceName = DisplayConfigGetSourceDeviceName(dpi.sourceInfo.id, dpi.sourceInfo.adapterId);
                     // on commence  a avoir une surface d'affichage identifiee a 100%
@@ -87,10 +86,10 @@ namespace AndroidRemoteLauncher
                     {
                         WinApi.DISPLAYCONFIG_TARGET_DEVICE_NAME name = DisplayConfigGetDeviceInfo(dpi.targetInfo.id, dpi.targetInfo.adapterId);
 
-                        DeviceVideo newDevice = (DeviceVideo)getDeviceByName(sourceName as string);
+                        DeviceVideo newDevice = (DeviceVideo)getDeviceByName(sourceName);
                         if (newDevice == null)
                         {
-                            newDevice = new DeviceVideo(listFilter, sourceName as string);
+                            newDevice = new DeviceVideo(listFilter, sourceName);
                             newDevice.dpi = dpi;
                             if (name.monitorFriendlyDeviceName == "")
                             {
@@ -124,8 +123,7 @@ namespace AndroidRemoteLauncher
             DcTargetName.header.adapterId.HighPart = _luid.HighPart;
             DcTargetName.header.adapterId.LowPart = _luid.LowPart;
             DcTargetName.header.id = _targetId;
-            int length = Marshal.SizeOf(DcTargetName);
-            DcTargetName.header.size = (uint)length;
+            DcTargetName.header.size = (uint)Marshal.SizeOf(DcTargetName);
             WinApi.User_32.DisplayConfigGetDeviceInfo(ref DcTargetName);
             return DcTargetName;
         }
@@ -137,8 +135,7 @@ namespace AndroidRemoteLauncher
             DcSourceName.header.adapterId.HighPart = _luid.HighPart;
             DcSourceName.header.adapterId.LowPart = _luid.LowPart;
             DcSourceName.header.id = _sourceId;
-            int length = Marshal.SizeOf(DcSourceName);
-            DcSourceName.header.size = (uint)length;
+            DcSourceName.header.size = (uint)Marshal.SizeOf(DcSourceName);
 
             WinApi.User_32.DisplayConfigGetDeviceInfo(ref DcSourceName);
 
@@ -153,8 +150,7 @@ namespace AndroidRemoteLauncher
             DcTargetMode.header.adapterId.HighPart = _luid.HighPart;
             DcTargetMode.header.adapterId.LowPart = _luid.LowPart;
             DcTargetMode.header.id = _sourceId;
-            int length = Marshal.SizeOf(DcTargetMode);
-            DcTargetMode.header.size = (uint)length;
+            DcTargetMode.header.size = (uint)Marshal.SizeOf(DcTargetMode);
 
             WinApi.User_32.DisplayConfigGetDeviceInfo(ref DcTargetMode);
 
@@ -287,7 +283,6 @@ namespace AndroidRemoteLauncher
             IntPtr pDmi = (Marshal.AllocHGlobal((int) (dmiStructSize * modeArraySize)));
             long dmiAddr = pDmi.ToInt64();
             IntPtr pDpi = (Marshal.AllocHGlobal((int) (dpiStructSize * pathArraySize)));
-            long dpiAddr = pDpi.ToInt64();
 
             DeviceVideo deviceToPrimary = (DeviceVideo)getDeviceByName(_deviceName);
             // je update le dpi
