@@ -87,12 +87,12 @@ namespace AndroidRemoteLauncher
 
             for(int i = 0; i<devicesManager.devicesList.Count; i++)
             {
-                MenuItem menuItems = new MenuItem(((DeviceVideo)devicesManager.devicesList[i]).screen.Name);
-                trayMenu.MenuItems.Add(menuItems);
-                List<DeviceMode> deviceOrModesList = devicesManager.getDeviceByName(devicesManager.devicesList[i].Name).deviceModesList;
-                for (int j = 0; j < deviceOrModesList.Count; j++)
+                MenuItem screenMenuItem = new MenuItem(((DeviceVideo)devicesManager.devicesList[i]).screen.Name);
+                trayMenu.MenuItems.Add(screenMenuItem);
+                List<DeviceMode> deviceModesList = devicesManager.getDeviceByName(devicesManager.devicesList[i].Name).deviceModesList;
+                for (int j = 0; j < deviceModesList.Count; j++)
                 {
-                    menuItems.MenuItems.Add((deviceOrModesList[(deviceOrModesList.Count - 1) - j]).ToString(), new EventHandler(OnNewModeSelected));
+                    screenMenuItem.MenuItems.Add((deviceModesList[(deviceModesList.Count - 1) - j]).ToString(), new EventHandler(OnNewModeSelected));
                 }
             }
             trayMenu.MenuItems.Add(Resources.CommandsEditor, new EventHandler(OnCommandEditor));
@@ -134,9 +134,9 @@ namespace AndroidRemoteLauncher
         }
 
         // demande la liste des modes video d'une surfasce au service
-        private List<string> GetDeviceModesStringList(string arg1)
+        private List<string> GetDeviceModesStringList(string _screenName)
         {
-            List<string> returnedList = (devicesManager.getDeviceVideoByScreenName(arg1)).getDeviceModesStringList();
+            List<string> returnedList = (devicesManager.getDeviceVideoByScreenName(_screenName)).getDeviceModesStringList();
             return addHeaderToList(returnedList, "", "ScreenModeListActivity");
         }
 

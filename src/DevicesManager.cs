@@ -142,14 +142,14 @@ namespace AndroidRemoteLauncher
             return DcSourceName.viewGdiDeviceName;
         }
 
-        public WinApi.DISPLAYCONFIG_TARGET_PREFERRED_MODE DisplayConfigGetPreferedTargetMode(uint _sourceId, WinApi.LUID _luid)
+        public WinApi.DISPLAYCONFIG_TARGET_PREFERRED_MODE DisplayConfigGetPreferedTargetMode(uint _targetId, WinApi.LUID _luid)
         {
             
             WinApi.DISPLAYCONFIG_TARGET_PREFERRED_MODE DcTargetMode = new WinApi.DISPLAYCONFIG_TARGET_PREFERRED_MODE();
             DcTargetMode.header.type = WinApi.DISPLAYCONFIG_DEVICE_INFO_TYPE.DISPLAYCONFIG_DEVICE_INFO_GET_TARGET_PREFERRED_MODE;
             DcTargetMode.header.adapterId.HighPart = _luid.HighPart;
             DcTargetMode.header.adapterId.LowPart = _luid.LowPart;
-            DcTargetMode.header.id = _sourceId;
+            DcTargetMode.header.id = _targetId;
             DcTargetMode.header.size = (uint)Marshal.SizeOf(DcTargetMode);
 
             WinApi.User_32.DisplayConfigGetDeviceInfo(ref DcTargetMode);
@@ -298,24 +298,24 @@ namespace AndroidRemoteLauncher
 
             Marshal.StructureToPtr(deviceToPrimary.dpi, pDpi, false);
             // chargement des valeurs du DISPLAYCONFIG_MODE_INFO avec le DEVMODE
-            WinApi.DISPLAYCONFIG_MODE_INFO targetViewModeInfo = new WinApi.DISPLAYCONFIG_MODE_INFO();
-            targetViewModeInfo.infoType = WinApi.DISPLAYCONFIG_MODE_INFO_TYPE.DISPLAYCONFIG_MODE_INFO_TYPE_SOURCE;
-            targetViewModeInfo.adapterId = deviceToPrimary.dpi.sourceInfo.adapterId;
-            targetViewModeInfo.id = deviceToPrimary.dpi.sourceInfo.id;
-            targetViewModeInfo.mode.sourceMode.height = _DevMode.dmPelsHeight;
-            targetViewModeInfo.mode.sourceMode.width = _DevMode.dmPelsWidth;
-            targetViewModeInfo.mode.sourceMode.pixelFormat = WinApi.DISPLAYCONFIG_PIXELFORMAT.DISPLAYCONFIG_PIXELFORMAT_32BPP;
-            Marshal.StructureToPtr(targetViewModeInfo, new IntPtr(dmiAddr + dmiStructSize), false);
-            var sourceMode = new WinApi.DISPLAYCONFIG_MODE_INFO();
-            sourceMode.adapterId = deviceToPrimary.dpi.sourceInfo.adapterId;
-            sourceMode.id = deviceToPrimary.dpi.targetInfo.id;
-            sourceMode.infoType = WinApi.DISPLAYCONFIG_MODE_INFO_TYPE.DISPLAYCONFIG_MODE_INFO_TYPE_TARGET;
-            sourceMode.mode.targetMode.targetVideoSignalInfo.scanLineOrdering = WinApi.DISPLAYCONFIG_SCANLINE_ORDERING.DISPLAYCONFIG_SCANLINE_ORDERING_PROGRESSIVE;
-            sourceMode.mode.targetMode.targetVideoSignalInfo.activeSize.cx = _DevMode.dmPelsWidth;
-            sourceMode.mode.targetMode.targetVideoSignalInfo.activeSize.cy = _DevMode.dmPelsHeight;
-            sourceMode.mode.targetMode.targetVideoSignalInfo.vSyncFreq.Numerator = _DevMode.dmDisplayFrequency;
-            sourceMode.mode.targetMode.targetVideoSignalInfo.vSyncFreq.Denominator = 1;
-            Marshal.StructureToPtr(sourceMode, pDmi, false);
+            WinApi.DISPLAYCONFIG_MODE_INFO sourceModeInfo = new WinApi.DISPLAYCONFIG_MODE_INFO();
+            sourceModeInfo.infoType = WinApi.DISPLAYCONFIG_MODE_INFO_TYPE.DISPLAYCONFIG_MODE_INFO_TYPE_SOURCE;
+            sourceModeInfo.adapterId = deviceToPrimary.dpi.sourceInfo.adapterId;
+            sourceModeInfo.id = deviceToPrimary.dpi.sourceInfo.id;
+            sourceModeInfo.mode.sourceMode.height = _DevMode.dmPelsHeight;
+            sourceModeInfo.mode.sourceMode.width = _DevMode.dmPelsWidth;
+            sourceModeInfo.mode.sourceMode.pixelFormat = WinApi.DISPLAYCONFIG_PIXELFORMAT.DISPLAYCONFIG_PIXELFORMAT_32BPP;
+            Marshal.StructureToPtr(sourceModeInfo, new IntPtr(dmiAddr + dmiStructSize), false);
+            var targetModeInfo = new WinApi.DISPLAYCONFIG_MODE_INFO();
+            targetModeInfo.adapterId = deviceToPrimary.dpi.sourceInfo.adapterId;
+            targetModeInfo.id = deviceToPrimary.dpi.targetInfo.id;
+            targetModeInfo.infoType = WinApi.DISPLAYCONFIG_MODE_INFO_TYPE.DISPLAYCONFIG_MODE_INFO_TYPE_TARGET;
+            targetModeInfo.mode.targetMode.targetVideoSignalInfo.scanLineOrdering = WinApi.DISPLAYCONFIG_SCANLINE_ORDERING.DISPLAYCONFIG_SCANLINE_ORDERING_PROGRESSIVE;
+            targetModeInfo.mode.targetMode.targetVideoSignalInfo.activeSize.cx = _DevMode.dmPelsWidth;
+            targetModeInfo.mode.targetMode.targetVideoSignalInfo.activeSize.cy = _DevMode.dmPelsHeight;
+            targetModeInfo.mode.targetMode.targetVideoSignalInfo.vSyncFreq.Numerator = _DevMode.dmDisplayFrequency;
+            targetModeInfo.mode.targetMode.targetVideoSignalInfo.vSyncFreq.Denominator = 1;
+            Marshal.StructureToPtr(targetModeInfo, pDmi, false);
             
             int res = WinApi.User_32.SetDisplayConfig(
                         pathArraySize,
