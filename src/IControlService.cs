@@ -27,7 +27,7 @@ namespace AndroidRemoteLauncher
         [OperationContract]
         List<string> GetDevicesVideoStringList();
 
-        // resultat : liste des modes du screen choisit type "1.24x800@60hz"
+        // resultat : liste des modes du screen choisit type "1024x800@60hz"
         [OperationContract]
         List<string> GetDeviceModesStringList();
 
